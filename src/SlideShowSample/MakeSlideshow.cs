@@ -45,7 +45,12 @@ namespace MaxImageSlideshowMaker
 			
 			DialogResult res = MessageBox.Show("スライドショーに必要なファイルをコピーしました。"+Environment.NewLine+"保存先フォルダを開きますか？", "処理成功", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 			if(res == DialogResult.Yes) {
-				System.Diagnostics.Process.Start(MyFileAccess.getDirPath(outdir));
+				if (Environment.OSVersion.Platform == PlatformID.Unix) {
+					// mono の Process.Start はフォルダを開けないため、xdg-open に渡す。
+					System.Diagnostics.Process.Start("xdg-open", "\"" + MyFileAccess.getDirPath(outdir) + "\"");
+				} else {
+					System.Diagnostics.Process.Start(MyFileAccess.getDirPath(outdir));
+				}
 			}
 		}
 	}
