@@ -6,7 +6,7 @@ namespace MaxImageSlideshowMaker
 {
 	class MakeSlideshow
 	{
-		public static void makeSlShow(string templdir, string outhtml, ListView listview1, bool isImgSzie)
+		public static void makeSlShow(string templdir, string outhtml, ListView listview1, bool isImgSize)
 		{
 			string outdir = Path.GetDirectoryName(outhtml);
 			
@@ -41,7 +41,7 @@ namespace MaxImageSlideshowMaker
 			string srchtml = templdir + Path.DirectorySeparatorChar + "template.html";
 			MyFileAccess.copyFile(srchtml, outhtml);
 			
-			MyFileAccess.replaceOutHtml(outhtml ,MyFileAccess.makeImageFileList(listview1, outdir, isImgSzie));
+			MyFileAccess.replaceOutHtml(outhtml ,MyFileAccess.makeImageFileList(listview1, outdir, isImgSize));
 			
 			DialogResult res = MessageBox.Show("スライドショーに必要なファイルをコピーしました。"+Environment.NewLine+"保存先フォルダを開きますか？", "処理成功", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 			if(res == DialogResult.Yes) {
