@@ -52,7 +52,7 @@ namespace MaxImageSlideshowMaker
 		public static bool makeDir(string dir)
 		{
 			try {
-				System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(dir);
+				System.IO.Directory.CreateDirectory(dir);
 			} catch(System.IO.IOException e) {
 				MessageBox.Show("フォルダが既に存在します。" + e.ToString());
 				return false;
@@ -109,8 +109,7 @@ namespace MaxImageSlideshowMaker
 			
 			// srcをオープンして一行ずつ文字列に読み込む。
 			StreamReader sr = new StreamReader(src);
-			string istr = string.Empty;
-			istr = sr.ReadToEnd();
+			string istr = sr.ReadToEnd();
 			sr.Close();
 			string[] lines = istr.Split(new string[]{"\r\n"}, StringSplitOptions.None);
 			Console.WriteLine("Lines = "+lines.Length.ToString());
@@ -137,8 +136,7 @@ namespace MaxImageSlideshowMaker
 					}
 				}
 			}
-			string[] array = write_str.ToArray();
-			string joinedStr = string.Join("\r\n", array);
+			string joinedStr = string.Join("\r\n", write_str.ToArray());
 			if(replaceExec) {
 				// srcに書き出す
 				StreamWriter sw = new StreamWriter(src, false, Encoding.GetEncoding("utf-8"));
